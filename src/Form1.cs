@@ -41,6 +41,7 @@ namespace ThreeDMLTool
 
             Cursor = Cursors.WaitCursor;
             btnCreate.Enabled = false;
+            CreateHandle(); // the task's continuation invokes on it, even when the host answers at once
             // Note: The following task is started on a synchronous context where the TEAdapter is already
             // present. However, the ThreeDML library is using the asynchronous version of the API. This task
             // initiates its own dedicated TEAdapter that runs on a thread-bound queue, thus preventing dead
