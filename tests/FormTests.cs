@@ -200,7 +200,7 @@ namespace ThreeDMLTool.Tests
                 Build(DialogResult.Yes);
                 Assert.Equal(new[] { Path.Combine(dir, "aCombined.3dml"), Path.Combine(dir, "aCombined1.3dml") }, MeshPaths());
                 Assert.Empty(host.Items.OfType<IFeatureLayer66>());
-                Assert.Equal(0, List.Items.Count);
+                Assert.Empty(List.Items);
             });
         }
 
