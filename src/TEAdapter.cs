@@ -68,8 +68,7 @@ namespace ThreeDMLTool
         // has the host convert the .3dml at path into the .o3dml beside it
         public bool ConvertToO3DML(string path)
         {
-            string target = Path.ChangeExtension(path, ".o3dml");
-            return host.ConvertToO3DML(path, target) && File.Exists(target);
+            return host.ConvertToO3DML(path, Path.ChangeExtension(path, ".o3dml"));
         }
 
         // loads the mesh layer into the group of the layer, or at the root when there is no layer
