@@ -27,8 +27,7 @@ namespace ThreeDMLTool.Tests
         public FormTests()
         {
             Directory.CreateDirectory(dir);
-            foreach (var item in host.Items)
-                host.DeleteItem(TreeItemOf(item).ID);
+            ClearProject();
             host.IsPro = true;
             host.CanConvertToO3DML = false;
         }
@@ -38,7 +37,13 @@ namespace ThreeDMLTool.Tests
             Directory.Delete(dir, true);
         }
 
-        internal static ITreeItem TreeItemOf(object item)
+        internal static void ClearProject()
+        {
+            foreach (var item in TerraExplorer.Current.Items)
+                TerraExplorer.Current.DeleteItem(TreeItemOf(item).ID);
+        }
+
+        private static ITreeItem TreeItemOf(object item)
         {
             return item is IFeatureLayer66 layer ? layer.TreeItem : ((IMeshLayer)item).TreeItem;
         }

@@ -10,8 +10,7 @@ namespace ThreeDMLTool.Tests
 
         public TEAdapterTests()
         {
-            foreach (var item in host.Items)
-                host.DeleteItem(FormTests.TreeItemOf(item).ID);
+            FormTests.ClearProject();
         }
 
         [Theory]
