@@ -149,11 +149,11 @@ namespace ThreeDMLTool
         // Create the combined 3DML file
         private void ProcessCombineItems()
         {
+            // Preserve all the layers that were on the earth
+            Dictionary<TerraExplorerX.IFeatureLayer66, Object> dictGroundObjectsLayer = new Dictionary<TerraExplorerX.IFeatureLayer66, object>();
             try
             {
                 bool first = true;
-                // Preserve all the layers that were on the earth
-                Dictionary<TerraExplorerX.IFeatureLayer66, Object> dictGroundObjectsLayer = new Dictionary<TerraExplorerX.IFeatureLayer66, object>();
                 foreach (ListViewItem listItem in listView1.Items)
                 {
                     if (listItem.Checked)
@@ -225,6 +225,8 @@ namespace ThreeDMLTool
             }
             catch (Exception ex)
             {
+                foreach (var dictGroundObject in dictGroundObjectsLayer)
+                    TEAdapter.RestoreGroundObject(dictGroundObject.Key, dictGroundObject.Value);
                 MessageBox.Show(string.Format(Resources.Status_Error, ex.Message));
                 CreationFinished(false);
             }
@@ -408,7 +410,7 @@ namespace ThreeDMLTool
             // Update UI within a safe context
             ExecuteOnUIThread(() =>
             {
-                if (chkCombineAllSources.Checked)
+                if (chkCombineAllSources.Checked && checkedItems > 0) // the box is enabled again on abort, while a per-file job winds down
                 {
                     if (100 / checkedItems * dummyWorkItemIndex < newValue)
                     {

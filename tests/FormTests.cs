@@ -251,6 +251,7 @@ namespace ThreeDMLTool.Tests
                 answer = DialogResult.Yes;
                 Click("btnCreate");
                 Click("btnAbort");
+                ((CheckBox)form.Controls["chkCombineAllSources"]).Checked = true; // re-enabled while the job winds down
                 Release(fifo);
                 WaitFor(() => form.Controls["btnCreate"].Enabled);
                 Assert.Equal(new[] { Resources.Status_Aborted, Resources.Status_Aborted }, new[] { Status(0), Status(1) });
